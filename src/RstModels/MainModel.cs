@@ -1,0 +1,11 @@
+using RstInterfaces.Main;
+
+namespace RstModels.Main
+{
+    public class MainModel : IMainModel
+    {
+        public MainModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using RST.Event;
+using RstInterfaces.ActivityManagement;
+using RstInterfaces.Components;
+using RstUtils;
+using System;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+
+namespace RstModels.ActivityManagement.Actions
+{
+    public class EnableOptaneWithDisksAction : BaseAction<(IDiskModel cacheDisk, IDiskModel volumeDisk)>
+    {
+        private Func<uint, uint, uint> _action;
+        private IEventAsyncAwaiter _eventAwaiter;
+
+        public EnableOptaneWithDisksAction(IActionInvoker invoker, Expression<Func<uint, uint, uint>> actionExpression, IEventAsyncAwaiter eventAwaiter) : base(invoker, actionExpression.Body)
+        {
+            _action = actionExpression.Compile();
+            _eventAwaiter = eventAwaiter;
+        }
+
+        protected override async Task<bool> InvokeAsyncCore((IDiskModel cacheDisk, IDiskModel volumeDisk) args)
+        {
+            if (args.cacheDisk.IsNotNull() && args.volumeDisk.IsNotNull())
+            {
+                _eventAwaiter.WaitOnEvent(RstEvents.RstCacheNotification, false, 5u);
+                var result = await _invoker.TryInvokeAction(() => _action(args.cacheDisk.Id, args.volumeDisk.Id));
+                return result;
+            }
+            return false;
+        }
+    }
+}
