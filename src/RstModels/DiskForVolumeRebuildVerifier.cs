@@ -21,7 +21,7 @@ namespace RstModels.Verifiers
         private IVerifier<(ControllerFeaturesEnum, uint)> _featureVerifier;
         private Func<IEnumerable<IArrayModel>> _arrayModelsFunc;
 
-        public DiskForVolumeRebuildVerifier([KeyFilter(Controller)] IVerifier<(ControllerFeaturesEnum, uint)> featureVerifier,
+        public DiskForVolumeRebuildVerifier([KeyFilter(VerifiersEnum.ControllerFeatureVerifier)] IVerifier<(ControllerFeaturesEnum, uint)> featureVerifier,
                                             Func<IEnumerable<IArrayModel>> arrayModelsFunc)
         {
             HasError = false;
@@ -46,7 +46,7 @@ namespace RstModels.Verifiers
             if (disk.DeviceType != Physical &&
                disk.TotalSize >= (1UL << 31) &&
                disk.State == Normal &&
-               disk.Usage == Available &&
+               disk.Usage == DiskUsageEnum.Available &&
                (disk.HybridNvmeDiskType == HybridNvmeDiskType.Raid ||
                 disk.HybridNvmeDiskType == HybridNvmeDiskType.Global) &&
                _featureVerifier.Validate((Raid, disk.ControllerId)) &&

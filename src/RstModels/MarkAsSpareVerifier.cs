@@ -29,7 +29,7 @@ namespace RstModels.Verifiers
         public MarkAsSpareVerifier(Func<IEnumerable<IPortModel>> portsCreationFunc,
                                   Func<IEnumerable<IDiskModel>> disksCreationFunc,
                                   Func<IEnumerable<IControllerModel>> controllersCreationFunc,
-                                  [KeyFilter(Controller)] IVerifier<(ControllerFeaturesEnum, uint)> featuresVerifier)
+                                  [KeyFilter(VerifiersEnum.ControllerFeatureVerifier)] IVerifier<(ControllerFeaturesEnum, uint)> featuresVerifier)
         {
             _portsCreationFunc = portsCreationFunc;
             _disksCreationFunc = disksCreationFunc;
@@ -61,7 +61,7 @@ namespace RstModels.Verifiers
                 GetMaxRaidDisksOnControllers() > 2 &&
                 GetNumberOfSpareDisks() < 2 &&
                 param.State == Normal &&
-                param.Usage == Available &&
+                param.Usage == DiskUsageEnum.Available &&
                 (param.HybridNvmeDiskType.IsNull() || param.HybridNvmeDiskType == HybridNvmeDiskType.Raid) &&
                 CheckIfEnoughPortsForSpare(param))
             {

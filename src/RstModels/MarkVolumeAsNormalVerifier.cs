@@ -2,7 +2,6 @@ using RstInterfaces.Components;
 using RstInterfaces.Exceptions;
 using RstInterfaces.Verifiers;
 using RstUtils;
-using RstUtils.EnumExtentions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

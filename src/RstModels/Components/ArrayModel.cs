@@ -5,8 +5,6 @@ using Autofac.Features.AttributeFilters;
 using NLog;
 using RST.Types;
 using RstInterfaces.ActivityManagement;
-using RstInterfaces.Activities;
-using RstInterfaces.Activities.Args;
 using RstInterfaces.Components;
 using RstInterfaces.Verifiers;
 using RstUtils;
@@ -35,8 +33,8 @@ namespace RstModels.Components
             IEnumerable<IVolumeModel> volumeModels,
             IArrayActions arrayActions,
             ILogger logger,
-			[KeyFilter(VerifiersEnum.ArrayDisksExpansionVerifier)]IVerifier<IArrayModel> arrayDisksExpansionVerifier,
-            [KeyFilter(VerifiersEnum.VolumeExpansionVerifier)] IVerifier<IArrayModel> arrayVolumeExpansionVerifier
+			[KeyFilter(VerifiersEnum.ArrayDiskExpansionVerifier)]IVerifier<IArrayModel> arrayDisksExpansionVerifier,
+            [KeyFilter(VerifiersEnum.ArrayVolumeExpansionVerifier)] IVerifier<IArrayModel> arrayVolumeExpansionVerifier
         )
         {
             IsDisposed = false;

@@ -1,6 +1,5 @@
 using Autofac.Features.AttributeFilters;
 using RstInterfaces;
-using RstInterfaces.Activities.Args;
 using RstInterfaces.Components;
 using RstInterfaces.Manage;
 using RstInterfaces.Verifiers;
@@ -27,11 +26,11 @@ namespace RstModels.Manage
         private readonly Func<IEnumerable<IControllerModel>> _controllerModelsFunc;
 
         public AddVolumeToArrayModel(IArrayModel arrayModel, IArrayActions arrayActions,
-	        [KeyFilter(VerifiersEnum.VolumeExpansionVerifier)]
+	        [KeyFilter(VerifiersEnum.ArrayVolumeExpansionVerifier)]
 			IVerifier<IArrayModel> arrayVolumeExpansionVerfier,
-	        [KeyFilter(VerifiersEnum.RstRaidToArrayModelRelation)]
+	        [KeyFilter(VerifiersEnum.RaidToArrayCompatibilityVerifier)]
 	        IVerifier<(IArrayModel, RaidLevelEnum)> raidToArrayVerifier,
-	        [KeyFilter(VerifiersEnum.VolumeNameVerifier)] 
+	        [KeyFilter(VerifiersEnum.NameVerifier)] 
 			IVerifier<string> nameVerifier,
 	        Func<IEnumerable<IControllerModel>> controllerModelsFunc)
         {

@@ -5,7 +5,6 @@ using Autofac.Features.AttributeFilters;
 using RstUtils;
 using RstUtils.Verifiers;
 using RstInterfaces;
-using RstInterfaces.Adapters;
 using RstInterfaces.Components;
 using RstInterfaces.Exceptions;
 

@@ -27,9 +27,9 @@ namespace RstModels.Components
         public VolumeModel(IVolumeActions volumeActions,
                             Protocol.IVolume data,
                             ISystemInfoModel systemInfo,
-                            [KeyFilter(VerifiersEnum.VolumeSizeVerifier)] IVerifier<IVolumeModel> increaseVolumeSizeVerifier,
+                            [KeyFilter(VerifiersEnum.IncreaseVolumeSizeVerifier)] IVerifier<IVolumeModel> increaseVolumeSizeVerifier,
                             [KeyFilter(VerifiersEnum.ChangeRaidTypeVerifier)] IVerifier<IVolumeModel> changeRaidTypeVerifier,
-                            [KeyFilter(VerifiersEnum.MarkAsNormalVerifier)] IVerifier<IVolumeModel> markAsNormalVerifier,
+                            [KeyFilter(VerifiersEnum.MarkVolumeAsNormalVerifier)] IVerifier<IVolumeModel> markAsNormalVerifier,
                             ILogger logger,
                             IPolling<uint> polling)
         {

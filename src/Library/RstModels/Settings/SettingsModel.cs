@@ -36,7 +36,7 @@ namespace RstModels.Settings
                              IControllerActions controllerActions,
                              Func<IEnumerable<IDiskModel>> diskModelsFunc,
                              Func<IEnumerable<IControllerModel>> controllerModelsFunc,
-                             [KeyFilter(VerifiersEnum.ControllerWithFeatureVerifier)] IVerifier<(ControllerFeaturesEnum feature, uint controllerId)> featuresVerifier,
+                             [KeyFilter(VerifiersEnum.ControllerFeatureVerifier)] IVerifier<(ControllerFeaturesEnum feature, uint controllerId)> featuresVerifier,
                              IToast toast,
                              ISettingsOpener settingsOpener)
         {

@@ -6,7 +6,6 @@ namespace RstModels.Autofac
     using RST.Types;
     using RstInterfaces.ActivityManagement;
     using RstInterfaces.Components;
-    using RstInterfaces.DataObjects;
     using RstModels.ActivityManagement;
     using RstModels.ActivityManagement.Polling;
     using RstModels.Components;

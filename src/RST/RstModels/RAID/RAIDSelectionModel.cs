@@ -19,7 +19,7 @@ namespace RstModels.RAID
         private IVerifier<IDiskModel> _diskForRaidVerifier;
 
         public RAIDSelectionModel(IRAIDDataModel config,
-                       [KeyFilter(VerifiersEnum.RaidCapacityVerifier)] IVerifier<IControllerModel> raidCapacityVerifier,
+                       [KeyFilter(VerifiersEnum.RAIDCreationVerifier)] IVerifier<IControllerModel> raidCapacityVerifier,
                        [KeyFilter(VerifiersEnum.DiskForRaidVerifier)] IVerifier<IDiskModel> diskForRaidVerifier,
                        IEnumerable<IVolumeModel> volumeModels)
         {

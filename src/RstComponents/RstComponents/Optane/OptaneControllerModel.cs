@@ -20,7 +20,7 @@ namespace RstModels.Components
             IEnumerable<IOptaneDiskPairModel> pairs,
             IEnumerable<IDiskModel> disks,
             IOptaneStatus optaneStatus,
-            [KeyFilter(VerifiersEnum.ControllerFeatureVerifierKeyId)] IVerifier controllerFeatureVerifier)
+            [KeyFilter(VerifiersEnum.ControllerFeatureVerifier)] IVerifier controllerFeatureVerifier)
         {
             _controllerModel = controllerModel;
             Update(optaneInfo, pairs, disks, optaneStatus, controllerFeatureVerifier);

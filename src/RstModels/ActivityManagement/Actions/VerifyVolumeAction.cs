@@ -5,7 +5,7 @@ using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using static RST.Event.RstEvents;
-using static RST.Types;
+using RST.Types;
 
 namespace RstModels.ActivityManagement.Actions
 {

@@ -3,7 +3,7 @@ using RstInterfaces.Components;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using static RST.Types;
+using RST.Types;
 
 namespace RstModels.ActivityManagement.Actions
 {

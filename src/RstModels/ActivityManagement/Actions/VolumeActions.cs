@@ -1,7 +1,7 @@
 using RstInterfaces.ActivityManagement;
 using RstInterfaces.Components;
 using System.Collections.Generic;
-using static RST.Types;
+using RST.Types;
 
 namespace RstModels.ActivityManagement.Actions
 {

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using static RST.Event.RstEvents;
-using static RST.Types;
+using RST.Types;
 
 namespace RstModels.ActivityManagement.Actions
 {

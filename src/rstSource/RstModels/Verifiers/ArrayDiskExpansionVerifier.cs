@@ -3,7 +3,7 @@ namespace RstModels.Verifiers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -37,7 +37,7 @@ namespace RstModels.Verifiers
         public ArrayDiskExpansionVerifier(
             Func<IEnumerable<IControllerModel>> controllersModelsFunc,
             Func<IEnumerable<IDiskModel>> disksModelsFunc,
-            [KeyFilter(VerifiersEnum.DiskAddToArray)]IVerifier<(IArrayModel, IDiskModel)> diskAddToArrayVerifier)
+            [KeyFilter(VerifiersEnum.DiskAddToArrayVerifier)]IVerifier<(IArrayModel, IDiskModel)> diskAddToArrayVerifier)
         {
             _controllersModelsFunc = controllersModelsFunc;
             _disksModelsFunc = disksModelsFunc;

@@ -3,7 +3,7 @@ namespace RstModels.Verifiers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -34,7 +34,7 @@ namespace RstModels.Verifiers
         /// <param name="raidToArrayVerifier">The RAID to array verifier.</param>
         public ArrayVolumeExpansionVerifier(
             Func<IEnumerable<IControllerModel>> controllerModelsFunc,
-            [KeyFilter(VerifiersEnum.RaidToArray)]IVerifier<(IArrayModel, RaidLevelEnum)> raidToArrayVerifier)
+            [KeyFilter(VerifiersEnum.RaidToArrayCompatibilityVerifier)]IVerifier<(IArrayModel, RaidLevelEnum)> raidToArrayVerifier)
         {
             _controllerModelsFunc = controllerModelsFunc;
             _raidToArrayVerifier = raidToArrayVerifier;

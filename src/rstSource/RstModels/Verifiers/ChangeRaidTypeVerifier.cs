@@ -3,7 +3,7 @@ namespace RstModels.Verifiers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -33,7 +33,7 @@ namespace RstModels.Verifiers
         public ChangeRaidTypeVerifier(
             Func<IEnumerable<IArrayModel>> arraysCreationFunc,
             Func<IEnumerable<IControllerModel>> controllersCreationFunc,
-            [KeyFilter(VerifiersEnum.RaidLevelMigration)]IVerifier<(IVolumeModel, RaidLevelEnum)> raidLevelMigrationVerifier)
+            [KeyFilter(VerifiersEnum.RaidLevelMigrationVerifier)]IVerifier<(IVolumeModel, RaidLevelEnum)> raidLevelMigrationVerifier)
         {
             _arraysCreationFunc = arraysCreationFunc;
             _controllerCreationFunc = controllersCreationFunc;

@@ -2,7 +2,7 @@ namespace RstModels.Verifiers
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -31,7 +31,7 @@ namespace RstModels.Verifiers
         /// Initializes a new instance of the <see cref="ClearMetadataVerifier"/> class.
         /// </summary>
         /// <param name="featuresVerifier">The features verifier.</param>
-        public ClearMetadataVerifier([KeyFilter(VerifiersEnum.SupportedFeature)]IVerifier<(ControllerFeaturesEnum, uint)> featuresVerifier)
+        public ClearMetadataVerifier([KeyFilter(VerifiersEnum.ControllerFeatureVerifier)]IVerifier<(ControllerFeaturesEnum, uint)> featuresVerifier)
         {
             _featuresVerifier = featuresVerifier;
         }

@@ -1,7 +1,7 @@
 namespace RstModels.Verifiers
 {
     using System.Collections.Generic;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
     using RstInterfaces.Verifiers;
@@ -30,8 +30,8 @@ namespace RstModels.Verifiers
         /// <param name="diskForRaidVerifier">The disk for RAID verifier.</param>
         /// <param name="diskCompatibilityWithDiskSetVerifier">The disk compatibility with disk set verifier.</param>
         public DiskAddToArrayVerifier(
-            [KeyFilter(VerifiersEnum.DiskForRaid)]IVerifier<IDiskModel> diskForRaidVerifier,
-            [KeyFilter(VerifiersEnum.DiskCompatibilityWithDisksSet)]IVerifier<(IDiskModel, IEnumerable<IDiskModel>)> diskCompatibilityWithDiskSetVerifier)
+            [KeyFilter(VerifiersEnum.DiskForRaidVerifier)]IVerifier<IDiskModel> diskForRaidVerifier,
+            [KeyFilter(VerifiersEnum.DiskCompatibilityWithDisksSetVerifier)]IVerifier<(IDiskModel, IEnumerable<IDiskModel>)> diskCompatibilityWithDiskSetVerifier)
         {
             _diskForRaidVerifier = diskForRaidVerifier;
             _diskCompatibilityWithDiskSetVerifier = diskCompatibilityWithDiskSetVerifier;

@@ -3,7 +3,7 @@ namespace RstModels.Verifiers
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -32,7 +32,7 @@ namespace RstModels.Verifiers
         /// <param name="controllerFeatureVerifier">The controller feature verifier.</param>
         public DiskCompatibilityWithDisksSetVerifier(
             Func<IEnumerable<IControllerModel>> controllersModelsFunc,
-            [KeyFilter(VerifiersEnum.SupportedFeature)]IVerifier<(ControllerFeaturesEnum, uint)> controllerFeatureVerifier)
+            [KeyFilter(VerifiersEnum.ControllerFeatureVerifier)]IVerifier<(ControllerFeaturesEnum, uint)> controllerFeatureVerifier)
         {
             _controllersModelsFunc = controllersModelsFunc;
             _controllerFeatureVerifier = controllerFeatureVerifier;

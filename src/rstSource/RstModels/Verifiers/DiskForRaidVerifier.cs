@@ -2,7 +2,7 @@ namespace RstModels.Verifiers
 {
     using System.Collections.Generic;
     using System.Linq;
-    using Autofac.Features.AttributeFilters;
+    using global::Autofac.Features.AttributeFilters;
     using RST.Types;
     using RstInterfaces.Components;
     using RstInterfaces.Exceptions;
@@ -26,7 +26,7 @@ namespace RstModels.Verifiers
         /// Initializes a new instance of the <see cref="DiskForRaidVerifier"/> class.
         /// </summary>
         /// <param name="featureVerifier">The feature verifier.</param>
-        public DiskForRaidVerifier([KeyFilter(VerifiersEnum.SupportedFeature)]IVerifier<(ControllerFeaturesEnum, uint)> featureVerifier)
+        public DiskForRaidVerifier([KeyFilter(VerifiersEnum.ControllerFeatureVerifier)]IVerifier<(ControllerFeaturesEnum, uint)> featureVerifier)
         {
             HasError = false;
             _featureVerifier = featureVerifier;

@@ -115,7 +115,7 @@ namespace RstModels.Autofac
                         id => actions.VolumeExpand(id, 0), awaiter, volumes),
                     new SetVolumeWindowsFlushingAction(invoker),
                     new VolumeAction(invoker, id => actions.VolumeCancelVerify(id)),
-                    new VolumeAction(invoker, id => actions.VolumeMarkAsNormal(id)),
+                    new MarkVolumeAsNormalAction(invoker, id => actions.VolumeMarkAsNormal(id), awaiter, volumes),
                     new VolumeRaidLevelChangeAction(invoker,
                         (id, stripSize, raidLevel, diskList) => actions.VolumeRaidLevelModify(id, stripSize, raidLevel, 0, diskList),
                         awaiter, arrays),

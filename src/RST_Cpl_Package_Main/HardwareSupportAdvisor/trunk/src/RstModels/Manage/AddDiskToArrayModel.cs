@@ -22,9 +22,9 @@ namespace RstModels.Manage
         private readonly Func<IEnumerable<IDiskModel>> _diskModelsFunc;
 
         public AddDiskToArrayModel(IArrayModel model, IArrayActions actions, 
-                                            [KeyFilter(VerifiersEnum.DiskToArrayCompatibleVerifier)] IVerifier<(IArrayModel, IDiskModel)> diskToArrayVerifier,
-                                            [KeyFilter(VerifiersEnum.IsDiskTheSameType)] IVerifier<(IDiskModel, IEnumerable<IDiskModel>)> diskCollectionVerifier,
-                                            [KeyFilter(VerifiersEnum.IfItIsPossibleToExpandDiskToArray)] IVerifier<IArrayModel> arrayDiskExpansionVerifier,
+                                            [KeyFilter(VerifiersEnum.DiskAddToArrayVerifier)] IVerifier<(IArrayModel, IDiskModel)> diskToArrayVerifier,
+                                            [KeyFilter(VerifiersEnum.DiskCompatibilityWithDisksSetVerifier)] IVerifier<(IDiskModel, IEnumerable<IDiskModel>)> diskCollectionVerifier,
+                                            [KeyFilter(VerifiersEnum.ArrayDiskExpansionVerifier)] IVerifier<IArrayModel> arrayDiskExpansionVerifier,
                                             Func<IEnumerable<IDiskModel>> diskModelsFunc)
         {
             model.ThrowOnNull(nameof(model));

@@ -1,0 +1,9 @@
+using RstInterfaces.Components;
+
+namespace RstInterfaces.ActivityManagement
+{
+    public interface IControllerActions : IActionsStatus
+    {
+        IAction<(IControllerModel, bool)> RebuildOnHotAction { get; }
+    }
+}

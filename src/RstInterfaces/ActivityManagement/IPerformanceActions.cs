@@ -1,0 +1,7 @@
+namespace RstInterfaces.ActivityManagement
+{
+    public interface IPerformanceActions : IActionsStatus
+    {
+        IAction<bool> SetLPMAction { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using RST.Event;
+
+namespace RstInterfaces.ActivityManagement
+{
+    public interface IRstAnyEventHandler
+    {
+        void RstAnyEventHandler(object sender, IEnumerable<RstEvents> events);
+    }
+}

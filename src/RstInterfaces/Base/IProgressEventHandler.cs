@@ -1,0 +1,7 @@
+namespace RstInterfaces.Base
+{
+    public interface IProgressEventHandler
+    {
+        void ProgressEventHandler(object sender, uint progress);
+    }
+}

@@ -1,0 +1,6 @@
+namespace RstInterfaces.Main
+{
+    public interface IMainModel
+    {
+    }
+}

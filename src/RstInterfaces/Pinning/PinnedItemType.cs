@@ -1,0 +1,9 @@
+namespace RstInterfaces.Pinning
+{
+    public enum PinnedItemType
+    {
+        File,
+        Directory,
+        Application,
+    }
+}

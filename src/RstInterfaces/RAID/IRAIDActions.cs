@@ -1,0 +1,9 @@
+using RstInterfaces.ActivityManagement;
+
+namespace RstInterfaces.RAID
+{
+    public interface IRAIDActions : IActionsStatus
+    {
+        IAction<IRAIDDataModel> CreateVolumeAction { get; }
+    }
+}

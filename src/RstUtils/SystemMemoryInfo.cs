@@ -1,0 +1,16 @@
+using System;
+
+namespace RstUtils
+{
+    public static class SystemMemoryInfo
+    {
+        /// <summary>
+        /// The total physical memory, whether it could be read, and the error code when not.
+        /// </summary>
+        public static (ulong totalMemorySize, bool isSizeValid, int errCode) GetTotalSize()
+        {
+            long total = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
+            return total > 0 ? ((ulong)total, true, 0) : (0UL, false, -1);
+        }
+    }
+}

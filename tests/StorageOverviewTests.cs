@@ -1,0 +1,24 @@
+using System.Linq;
+using System.Threading.Tasks;
+using RstInterfaces.Manage;
+using Xunit;
+
+namespace RstModels.Tests
+{
+    public class StorageOverviewTests
+    {
+        [Fact]
+        public void ManageModelListsTheLayoutsStorage()
+        {
+            using var storage = new TestStorage();
+            var manage = storage.Resolve<IManageModel>();
+
+            Assert.Equal(new uint[] { 7, 8, 9, 10, 11, 12, 13, 14 }, manage.DiskModels.Select(x => x.Id));
+            Assert.Equal(new[] { "System", "Data", "Mirror", "Span" }, manage.ArrayModels.SelectMany(x => x.Volumes).Select(x => x.Name));
+            Assert.Equal(new uint[] { 1, 2 }, manage.ArrayModels.First().Disks.Select(x => x.Id));
+            Assert.Equal(new uint[] { 16, 17 }, manage.PortModels.Select(x => x.Id));
+            Assert.Single(manage.ATAPIDeviceModels);
+            Assert.Single(manage.OptaneControllerModels);
+        }
+    }
+}
