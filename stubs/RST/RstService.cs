@@ -30,6 +30,7 @@ namespace RST.Service
     public sealed class RstService : IRstActions, IRstEventWorker, IDisposable
     {
         private const int _maxNameLength = 16;
+        private const uint _settleTicks = 8;
 
         private static readonly HashSet<VolumeStateEnum> _degradedStates = new HashSet<VolumeStateEnum>
         {
@@ -119,9 +120,10 @@ namespace RST.Service
                     SystemInfoList = new List<ISystemInfo> { _state.SystemInfo.Clone() },
                     OptaneInfoList = _state.OptaneInfos.Select(o => o.Clone()).ToList(),
                     OptaneDiskPairList = _state.OptaneDiskPairs.Select(p => p.Clone()).ToList(),
-                    VolumeVolatileList = _state.Volumes.Select(v => new RstVolumeVolatile(v.Id, v.ArrayId, v.Progress)).ToList(),
+                    VolumeVolatileList = _state.Volumes.Select(v => new RstVolumeVolatile(v.Id, v.ArrayId, Reported(v.Progress))).ToList(),
                     OptaneMigrationProgressList = _state.OptaneInfos.Select(o => new RstOptaneMigrationProgress(
-                        Controller(o.ControllerID).ControllerScsiHost, o.MigrationProgress, o.MigrationProgress, o.MigrationProgress)).ToList(),
+                        Controller(o.ControllerID).ControllerScsiHost, Reported(o.MigrationProgress).Value, Reported(o.MigrationProgress).Value,
+                        Reported(o.MigrationProgress).Value)).ToList(),
                     OptaneOptimizationInfoList = _state.OptaneInfos.Select(o => new RstOptaneOptimizationInfo(0, 0, 0, o.IsMigrating)).ToList(),
                 };
             }
@@ -516,6 +518,9 @@ namespace RST.Service
             EnsureTimer();
         }
 
+        /// <summary>The progress as the driver reports it: it holds at 100 for a while before the state settles.</summary>
+        private static uint? Reported(uint? progress) => progress.HasValue ? Math.Min(100u, progress.Value) : null;
+
         private void EnsureTimer()
         {
             if (!_timerRunning && !_disposed)
@@ -538,9 +543,10 @@ namespace RST.Service
                 var step = _state.Settings.ProgressStepPercent;
                 foreach (var volume in _state.Volumes.Where(v => v.Operation != VolumeOperation.None))
                 {
-                    volume.Progress = Math.Min(100u, (volume.Progress ?? 0) + step);
-                    if (volume.Progress == 100)
+                    volume.Progress = (volume.Progress ?? 0) + step;
+                    if (volume.Progress >= 100 + step * _settleTicks)
                     {
+                        volume.Progress = 100;
                         if (volume.Operation == VolumeOperation.Initialize)
                         {
                             volume.IsInitialized = true;
@@ -555,9 +561,10 @@ namespace RST.Service
                 }
                 foreach (var info in _state.OptaneInfos.Where(o => o.IsMigrating))
                 {
-                    info.MigrationProgress = Math.Min(100u, info.MigrationProgress + step);
-                    if (info.MigrationProgress == 100)
+                    info.MigrationProgress += step;
+                    if (info.MigrationProgress >= 100 + step * _settleTicks)
                     {
+                        info.MigrationProgress = 100;
                         info.IsMigrating = false;
                         info.OperationStatus = OptaneOperationStatusEnum.Completed;
                         info.InitialDataLocation = OptaneInitialDataLocationEnum.None;
