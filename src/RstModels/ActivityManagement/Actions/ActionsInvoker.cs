@@ -159,7 +159,6 @@ namespace RstModels.ActivityManagement.Actions
             }
             catch (Exception exception)
             {
-                ChangeBusyState(false);
                 await _exceptionHandler.Handle(exception);
 
                 return false;
