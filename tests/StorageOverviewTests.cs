@@ -1,5 +1,7 @@
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using RST.Types;
 using RstInterfaces.Manage;
 using Xunit;
 
@@ -19,6 +21,35 @@ namespace RstModels.Tests
             Assert.Equal(new uint[] { 16, 17 }, manage.PortModels.Select(x => x.Id));
             Assert.Single(manage.ATAPIDeviceModels);
             Assert.Single(manage.OptaneControllerModels);
+        }
+
+        [Fact]
+        public async Task RescanReadsTheServiceAgain()
+        {
+            using var storage = new TestStorage();
+            var manage = storage.Resolve<IManageModel>();
+            var reloads = 0;
+            manage.Reload += (s, e) => Interlocked.Increment(ref reloads);
+
+            storage.Service.SetLpmStatus(true); // raises no event
+            Assert.False(storage.Cache.SystemInfoModels.Single().LPMStatus);
+            manage.Rescan();
+
+            Assert.True(await TestStorage.Eventually(() => reloads > 0 && storage.Cache.SystemInfoModels.Single().LPMStatus));
+        }
+
+        [Fact]
+        public async Task AnEventFromTheServiceRefreshesTheModelsAndReloads()
+        {
+            using var storage = new TestStorage();
+            var manage = storage.Resolve<IManageModel>();
+            var reloads = 0;
+            manage.Reload += (s, e) => Interlocked.Increment(ref reloads);
+
+            storage.Service.MarkAsSpare(7);
+
+            Assert.True(await TestStorage.Eventually(() => reloads > 0));
+            Assert.Equal(DiskUsageEnum.Spare, manage.DiskModels.Single(x => x.Id == 7).Usage);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace RstModels.Tests
     {
         public static readonly string ShippedLayout = Path.Combine(AppContext.BaseDirectory, "layout.json");
 
-        public TestStorage(string layoutPath = null, bool isPinningAvailable = true)
+        public TestStorage(string layoutPath = null, bool isPinningAvailable = true, Action<ContainerBuilder> register = null)
         {
             Service = RstService.Load(layoutPath ?? ShippedLayout);
             Pinning = new PinningService(1024, isPinningAvailable);
@@ -32,6 +32,7 @@ namespace RstModels.Tests
             builder.RegisterInstance(Errors).As<IExceptionHandler>();
             builder.RegisterInstance(Toast).As<IToast>();
             builder.RegisterInstance(SettingsOpener).As<ISettingsOpener>();
+            register?.Invoke(builder);
             Container = builder.Build();
         }
 

@@ -227,7 +227,7 @@ namespace RstModels.ActivityManagement
 
         private bool IsTaskRunning()
         {
-            return (_refreshTask.Status == TaskStatus.Running ||
+            return (_refreshTask.Status == TaskStatus.Running || _refreshTask.Status == TaskStatus.WaitingForActivation ||
                    _refreshTask.Status == TaskStatus.WaitingToRun ||
                    _refreshTask.Status == TaskStatus.WaitingForChildrenToComplete);
         }
