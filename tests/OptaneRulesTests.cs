@@ -1,4 +1,5 @@
 using System;
+using RST.Service;
 using RST.Types;
 using RstInterfaces.Components;
 using RstInterfaces.Exceptions;
@@ -94,24 +95,13 @@ namespace RstModels.Tests
 
         private OptaneStatus Status(IOptaneInfo info) => new OptaneStatus(info, Tuple.Create(true, true), Raiser);
 
-        private class OptaneInfo : IOptaneInfo
+        private class OptaneInfo : RstOptaneInfo
         {
-            public uint ControllerID { get; set; } = 3;
-            public uint FastDiskHandle { get; set; }
-            public uint AcceleratedDiskHandle { get; set; }
-            public OptaneOperationStatusEnum OperationStatus { get; set; }
-            public OptaneInitialDataLocationEnum InitialDataLocation { get; set; }
-            public OptaneVolumeConcatStateEnum VolumeConcatState { get; set; }
-            public OptanePinningStatusEnum PinningStatus { get; set; }
-            public bool IsRestartRequired { get; set; }
-            public bool IsSupported { get; set; } = true;
-            public bool IsSupported_CPU { get; set; } = true;
-            public bool IsSupported_PCH { get; set; } = true;
-            public bool IsSupported_OS { get; set; } = true;
-            public bool IsSupported_Feature { get; set; } = true;
-            public bool? IsSystemVolume { get; set; }
-            public uint? PhysicalSectorSize { get; set; }
-            public uint? LogicalSectorSize { get; set; }
+            public OptaneInfo()
+            {
+                ControllerID = 3;
+                IsSupported = IsSupported_CPU = IsSupported_PCH = IsSupported_OS = IsSupported_Feature = true;
+            }
         }
     }
 }
