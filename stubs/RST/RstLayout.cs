@@ -256,7 +256,7 @@ namespace RST.Service
             Converters = { new JsonStringEnumConverter() },
         };
 
-        /// <summary>Reads and checks a layout file.</summary>
+        /// <summary>Reads a layout file.</summary>
         public static RstLayout Read(string path)
         {
             if (!File.Exists(path))
@@ -265,66 +265,7 @@ namespace RST.Service
             }
             var layout = JsonSerializer.Deserialize<RstLayout>(File.ReadAllText(path), _options)
                 ?? throw new InvalidDataException($"{path}: empty layout");
-            layout.Check(path);
             return layout;
-        }
-
-        private void Check(string path)
-        {
-            void Require(bool condition, string what)
-            {
-                if (!condition)
-                {
-                    throw new InvalidDataException($"{path}: {what}");
-                }
-            }
-            void Unique<T>(IEnumerable<T> items, Func<T, uint> id, string what)
-            {
-                Require(items.All(x => id(x) != 0), $"{what} id 0 is not allowed");
-                Require(items.Select(id).Distinct().Count() == items.Count(), $"duplicate {what} ids");
-            }
-
-            Require(Settings.ProgressTickMilliseconds > 0 && Settings.ProgressStepPercent > 0, "settings must be positive");
-            Unique(Controllers, x => x.Id, "controller");
-            Unique(Disks, x => x.Id, "disk");
-            Unique(Ports, x => x.Id, "port");
-            Unique(Arrays, x => x.Id, "array");
-            Unique(Volumes, x => x.Id, "volume");
-            Require(RaidTypes.Select(x => x.RaidLevel).Distinct().Count() == RaidTypes.Count, "duplicate RAID types");
-            foreach (var disk in Disks)
-            {
-                Require(Controllers.Any(c => c.Id == disk.ControllerId), $"disk {disk.Id}: unknown controller");
-                Require(disk.ArrayId == 0 || Arrays.Any(a => a.Id == disk.ArrayId && a.ControllerId == disk.ControllerId),
-                    $"disk {disk.Id}: unknown array or array on another controller");
-            }
-            foreach (var array in Arrays)
-            {
-                var members = Disks.Where(d => d.ArrayId == array.Id).ToList();
-                var volumes = Volumes.Where(v => v.ArrayId == array.Id).ToList();
-                Require(members.Count > 0 && volumes.Count > 0, $"array {array.Id}: needs disks and volumes");
-                Require(volumes.Aggregate(0UL, (s, v) => s + v.PerDiskBytes) <= members.Min(d => d.TotalSize),
-                    $"array {array.Id}: volumes exceed the smallest disk");
-            }
-            foreach (var volume in Volumes)
-            {
-                Require(Arrays.Any(a => a.Id == volume.ArrayId), $"volume {volume.Id}: unknown array");
-                Require(RaidTypes.Any(t => t.RaidLevel == volume.RaidLevel), $"volume {volume.Id}: no RAID type {volume.RaidLevel}");
-                Require(volume.PerDiskBytes > 0, $"volume {volume.Id}: perDiskBytes must be positive");
-            }
-            foreach (var port in Ports)
-            {
-                Require(port.IsPopulated == (port.DeviceId != 0), $"port {port.Id}: IsPopulated disagrees with DeviceId");
-                Require(port.DeviceId == 0 || Disks.Any(d => d.Id == port.DeviceId), $"port {port.Id}: unknown device");
-            }
-            foreach (var info in OptaneInfos)
-            {
-                Require(Controllers.Any(c => c.Id == info.ControllerID), $"Optane info: unknown controller {info.ControllerID}");
-            }
-            foreach (var pair in OptaneDiskPairs)
-            {
-                Require(Disks.Any(d => d.Id == pair.FastDiskHandle) && Disks.Any(d => d.Id == pair.SlowDiskHandle),
-                    "Optane disk pair: unknown disk");
-            }
         }
     }
 }

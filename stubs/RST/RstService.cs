@@ -60,7 +60,7 @@ namespace RST.Service
 
         /// <summary>Reads a layout file and starts the stand-in on it.</summary>
         /// <exception cref="System.IO.FileNotFoundException">The file does not exist.</exception>
-        /// <exception cref="System.IO.InvalidDataException">The layout is inconsistent.</exception>
+        /// <exception cref="System.IO.InvalidDataException">The layout is empty.</exception>
         public static RstService Load(string layoutPath) => new RstService(RstLayout.Read(layoutPath));
 
         public event EventHandler<RstEventArgs> AnyEvent;
