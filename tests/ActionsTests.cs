@@ -70,7 +70,7 @@ namespace RstModels.Tests
             var otherError = await Assert.ThrowsAnyAsync<HsaExceptionBase>(() => invoker.InvokeAction(() => throw new InvalidOperationException()));
 
             Assert.Equal(RstErrors.DiskNotFree, (uint)serviceError.ErrorCode);
-            Assert.Equal(ErrorCode.HSA_MUTLIPLE_ACTIONS_NOT_SUPPORTED, otherError.ErrorCode);
+            Assert.Equal(ErrorCode.Unexpected, otherError.ErrorCode);
             Assert.IsType<InvalidOperationException>(otherError.InnerException);
             Assert.False(storage.Resolve<IVolumeActions>().IsBusy);
         }

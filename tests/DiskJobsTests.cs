@@ -6,6 +6,7 @@ using RstInterfaces.Components;
 using RstInterfaces.Optane.Models;
 using RstInterfaces.Utils;
 using RstInterfaces.Verifiers;
+using RstModels.Verifiers;
 using RstUtils.Verifiers;
 using Xunit;
 
@@ -30,6 +31,15 @@ namespace RstModels.Tests
         }
 
         [Fact]
+        public void NameVerifierWithoutAFetcherStillRefusesABadName()
+        {
+            var verifier = new NameVerifier();
+
+            Assert.False(verifier.Validate(@"my\volume"));
+            Assert.True(verifier.HasError);
+        }
+
+        [Fact]
         public async Task DiskIsMarkedAsSpareAndAvailableAgain()
         {
             using var storage = new TestStorage();
@@ -49,6 +59,9 @@ namespace RstModels.Tests
 
             Assert.True(await actions.MarkAsAvailable.InvokeAsyc(storage.Disk(7)));
             Assert.Equal(DiskUsageEnum.Available, storage.Disk(7).Usage);
+
+            // A second request through the same action waits on its event again.
+            Assert.True(await actions.MarkAsSpare.InvokeAsyc(storage.Disk(7)));
         }
 
         [Fact]

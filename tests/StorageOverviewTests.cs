@@ -1,6 +1,10 @@
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
+using RST.Data.SessionData;
+using RST.Service;
 using RST.Types;
 using RstInterfaces.Manage;
 using Xunit;
@@ -50,6 +54,35 @@ namespace RstModels.Tests
 
             Assert.True(await TestStorage.Eventually(() => reloads > 0));
             Assert.Equal(DiskUsageEnum.Spare, manage.DiskModels.Single(x => x.Id == 7).Usage);
+        }
+
+        [Fact]
+        public async Task ARefreshAskedWhileAFailingOneRunsLeavesTheCacheRefreshing()
+        {
+            var failingSnapshot = false;
+            RstService service = null;
+            using var storage = new TestStorage(register: builder => builder.Register(c =>
+            {
+                if (failingSnapshot)
+                {
+                    failingSnapshot = false;
+                    Thread.Sleep(500);
+                    throw new IOException("The service did not answer.");
+                }
+                return service.GetData();
+            }).As<IRstData>().ExternallyOwned());
+            service = storage.Service;
+            var cache = storage.Cache;
+
+            failingSnapshot = true;
+            var failingRefresh = cache.TryRefreshData();
+            await Task.Delay(100);
+            var askedMeanwhile = cache.TryRefreshData();
+            Assert.False(await failingRefresh);
+            await askedMeanwhile;
+            storage.Service.MarkAsSpare(7);
+
+            Assert.True(await TestStorage.Eventually(() => storage.Disk(7).Usage == DiskUsageEnum.Spare));
         }
     }
 }

@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
+using RST.Data.SessionData;
+using RST.Service;
 using RST.Types;
 using RstInterfaces.ActivityManagement;
 using RstInterfaces.Components;
@@ -172,11 +176,28 @@ namespace RstModels.Tests
         }
 
         [Fact]
+        public async Task PollingStopsWhenTheProgressCannotBeRead()
+        {
+            var failingRead = false;
+            RstService service = null;
+            using var storage = new TestStorage(register: builder => builder.Register(c =>
+                failingRead ? throw new IOException("The service did not answer.") : service.GetData()).As<IRstData>().ExternallyOwned());
+            service = storage.Service;
+            var data = storage.Volume("Data");
+
+            failingRead = true;
+            data.StartPolling();
+
+            Assert.True(await TestStorage.Eventually(() => !data.IsPollingRunning));
+        }
+
+        [Fact]
         public async Task DegradedMirrorIsRebuiltOntoAFreeDisk()
         {
             using var storage = new TestStorage();
             var mirror = storage.Volume("Mirror");
-            Assert.True(storage.Container.ResolveKeyed<IVerifier<IVolumeModel>>(VerifiersEnum.VolumeRebuildVerifier).Validate(mirror));
+            Assert.True(storage.Container.ResolveKeyed<IVerifier<IVolumeModel>>(VerifiersEnum.VolumeRebuildVerifier).Validate(mirror, out var errors));
+            Assert.Empty(errors);
             var diskVerifier = storage.Container.ResolveKeyed<IVerifier<(IDiskModel, IVolumeModel)>>(VerifiersEnum.DiskForVolumeRebuildVerifier);
             Assert.False(diskVerifier.Validate((storage.Disk(10), mirror)));
             Assert.False(diskVerifier.Validate((storage.Disk(12), mirror)));
@@ -187,6 +208,17 @@ namespace RstModels.Tests
             Assert.True(await TestStorage.Eventually(() => storage.Volume("Mirror").State == VolumeStateEnum.Rebuild));
             Assert.Equal(new uint[] { 5, 7 }, storage.ArrayOf("Mirror").Disks.Select(x => x.Id));
             Assert.True(await TestStorage.Eventually(() => storage.Volume("Mirror").State == VolumeStateEnum.Normal));
+        }
+
+        [Fact]
+        public void AnExternalDiskIsRefusedForAnInternalMirrorWhereTypesDoNotMix()
+        {
+            var layout = TestStorage.LayoutWith(text => new Regex("(\"deviceId\": 7,[^}]*\"isExternal\": )false").Replace(text, "${1}true", 1));
+            using var storage = new TestStorage(layout);
+            var diskVerifier = storage.Container.ResolveKeyed<IVerifier<(IDiskModel, IVolumeModel)>>(VerifiersEnum.DiskForVolumeRebuildVerifier);
+
+            Assert.False(diskVerifier.Validate((storage.Disk(7), storage.Volume("Mirror"))));
+            Assert.True(diskVerifier.Validate((storage.Disk(8), storage.Volume("Mirror"))));
         }
     }
 }

@@ -54,6 +54,7 @@ namespace RstModels.Verifiers
                array.IsNotNull() &&
                IsDiskCompatibleWithArray(disk, array, volume.RaidLevel))
             {
+                errors = Enumerable.Empty<ErrorCode>();
                 return true;
             }
 
@@ -77,7 +78,7 @@ namespace RstModels.Verifiers
                     }
                 }
 
-                if(d.PortModelId.IsNotNull() && disk.PortModelId.IsNotNull() && allowMixedTypes && d.IsExternal != disk.IsExternal)
+                if(d.PortModelId.IsNotNull() && disk.PortModelId.IsNotNull() && !allowMixedTypes && d.IsExternal != disk.IsExternal)
                 {
                     return false;
                 }

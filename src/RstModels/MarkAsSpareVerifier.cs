@@ -50,6 +50,7 @@ namespace RstModels.Verifiers
         public bool Validate(IDiskModel param, out IEnumerable<ErrorCode> errors)
         {
             errors = ErrorCode.VolumeOperationFailed.ForSingle();
+            _hasError = true;
             if (param.TotalSize > (2L << 40) && !_featuresVerifier.Validate((Raid, param.ControllerId)))
             {
                 return false;
@@ -66,6 +67,7 @@ namespace RstModels.Verifiers
                 CheckIfEnoughPortsForSpare(param))
             {
                 errors = Enumerable.Empty<ErrorCode>();
+                _hasError = false;
                 return true;
             }
 

@@ -77,26 +77,26 @@ namespace RstModels.Verifiers
             if (name == string.Empty)
             {
                 HasError = true;
-                errors = ErrorCode.VolNameWrongFormatEmpty.ForSingle();
-                sb.AppendLine(_resourceFetcher.Fetch(ResourceKeys.InvalidNameEmptyError));
+                errors = errors.Concat(ErrorCode.VolNameWrongFormatEmpty.ForSingle());
+                sb.AppendLine(_resourceFetcher?.Fetch(ResourceKeys.InvalidNameEmptyError));
             }
             if (name.Contains(@"\"))
             {
                 HasError = true;
-                errors = ErrorCode.VolNameWrongFormatBackslashUsed.ForSingle();
-                sb.AppendLine(_resourceFetcher.Fetch(ResourceKeys.InvalidNameBackslashError));
+                errors = errors.Concat(ErrorCode.VolNameWrongFormatBackslashUsed.ForSingle());
+                sb.AppendLine(_resourceFetcher?.Fetch(ResourceKeys.InvalidNameBackslashError));
             }
             if (name.Length >= _maxVolumeNameLength)
             {
                 HasError = true;
-                errors = ErrorCode.VolNameWrongFormatToLong.ForSingle();
-                sb.AppendLine(_resourceFetcher.Fetch(ResourceKeys.InvalidNameTooLonError));
+                errors = errors.Concat(ErrorCode.VolNameWrongFormatToLong.ForSingle());
+                sb.AppendLine(_resourceFetcher?.Fetch(ResourceKeys.InvalidNameTooLonError));
             }
             if (_volumeNames.Contains(name))
             {
                 HasError = true;
-                errors = ErrorCode.VolNameWrongFormatAlreadyExists.ForSingle();
-                sb.AppendLine(_resourceFetcher.Fetch(ResourceKeys.InvalidNameRepeatError));
+                errors = errors.Concat(ErrorCode.VolNameWrongFormatAlreadyExists.ForSingle());
+                sb.AppendLine(_resourceFetcher?.Fetch(ResourceKeys.InvalidNameRepeatError));
             }
 
             ErrorMessage = sb.ToString();

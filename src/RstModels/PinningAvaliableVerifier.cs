@@ -34,6 +34,8 @@ namespace RstModels.Verifiers
         public bool Validate(out IEnumerable<ErrorCode> errors)
         {
             errors = Enumerable.Empty<ErrorCode>();
+            _hasError = false;
+            _errorMessage = null;
             try
             {
                 _pinningManager.CheckPinningStatus();

@@ -56,7 +56,8 @@ namespace RstModels.Exceptions
         {
             try
             {
-                return (ErrorCode) Enum.ToObject(typeof(ErrorCode), number);
+                var errorCode = (ErrorCode) Enum.ToObject(typeof(ErrorCode), number);
+                return Enum.IsDefined(errorCode) ? errorCode : ErrorCode.Unexpected;
             }
             catch
             {

@@ -30,7 +30,7 @@ namespace RstModels.Verifiers
 
         public bool Validate(IVolumeModel volume, out IEnumerable<ErrorCode> errors)
         {
-            errors = ErrorCode.InvalidRstSetup.ForSingle();
+            errors = Enumerable.Empty<ErrorCode>();
 
             HasError = false;
 
@@ -63,6 +63,7 @@ namespace RstModels.Verifiers
 
             if (!result)
             {
+                errors = ErrorCode.InvalidRstSetup.ForSingle();
                 HasError = true;
             }
 

@@ -207,7 +207,7 @@ namespace RstModels.ActivityManagement
         {
             lock (_flagLockObj)
             {
-                if (_refreshTask == null || (!_isRefreshNeeded && !IsTaskRunning()))
+                if (_refreshTask == null || !IsTaskRunning())
                 {
                     return true;
                 }

@@ -134,7 +134,7 @@ namespace RstModels.ActivityManagement.Actions
             }
             catch(Exception e)
             {
-                throw _exceptionRaiser.ThrowException(ErrorCode.HSA_MUTLIPLE_ACTIONS_NOT_SUPPORTED, "", e);
+                throw _exceptionRaiser.ThrowException(ErrorCode.Unexpected, "", e);
             }
             finally
             {

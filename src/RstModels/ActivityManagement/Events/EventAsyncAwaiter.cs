@@ -31,6 +31,8 @@ namespace RstModels.ActivityManagement.Events
 
         private CancellationTokenSource _cancelationTokenSource;
 
+        private readonly object _eventsLockObj = new object();
+
         #endregion
 
         #region Ctor
@@ -38,11 +40,9 @@ namespace RstModels.ActivityManagement.Events
         public EventAsyncAwaiter(IRstAnyEventProvider eventProvider, ILogger logger, IToast toast, 
             IResourceFetcher resourceFetcher)
         {
-            _cancelationTokenSource = new CancellationTokenSource();
             _eventProvider = eventProvider;
             _resourceFetcher = resourceFetcher;
             _toast = toast;
-            _eventProvider.RstAnyEvent += OnAnyEvent;
             _logger = logger;
             _currentEvents = new List<RstEvents>();
         }
@@ -53,9 +53,14 @@ namespace RstModels.ActivityManagement.Events
 
         public async Task<bool> WaitOnEvent(RstEvents expectedEvent, bool launchToast = true, uint waitingTime = 5)
         {
-            _currentEvents = new List<RstEvents>();
+            lock (_eventsLockObj)
+            {
+                _currentEvents = new List<RstEvents>();
+            }
             _expectedEvent = expectedEvent;
             _lanuchToast = launchToast;
+            _cancelationTokenSource = new CancellationTokenSource();
+            _eventProvider.RstAnyEvent += OnAnyEvent;
 
             return await StartWaitingForEvent(TimeSpan.FromSeconds(waitingTime));
         }
@@ -66,7 +71,10 @@ namespace RstModels.ActivityManagement.Events
 
         private void OnAnyEvent(object sender, IEnumerable<RstEvents> events)
         {
-            _currentEvents = _currentEvents.Union(events);
+            lock (_eventsLockObj)
+            {
+                _currentEvents = _currentEvents.Union(events);
+            }
         }
 
         private async Task<bool> StartWaitingForEvent(TimeSpan waitingTime)

@@ -5,7 +5,8 @@ using System.Threading;
 namespace RstModels.ActivityManagement.Polling
 {
     /// <summary>
-    /// Reads an operation's progress periodically and raises ProgressEvent until it reaches 100.
+    /// Reads an operation's progress periodically and raises ProgressEvent until it reaches 100,
+    /// or until the progress cannot be read.
     /// </summary>
     public abstract class ProgressPolling : IDisposable
     {
@@ -52,7 +53,14 @@ namespace RstModels.ActivityManagement.Polling
             }
 
             _cancellationSource = new CancellationTokenSource();
-            await PeriodicTask.Run(_period, _cancellationSource.Token, Poll);
+            try
+            {
+                await PeriodicTask.Run(_period, _cancellationSource.Token, Poll);
+            }
+            catch (Exception)
+            {
+                Stop();
+            }
         }
 
         #endregion

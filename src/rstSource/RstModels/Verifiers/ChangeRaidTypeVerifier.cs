@@ -70,6 +70,7 @@ namespace RstModels.Verifiers
         public bool Validate(IVolumeModel param, out IEnumerable<ErrorCode> errors)
         {
             errors = ErrorCode.InvalidOperation.ForSingle();
+            HasError = false;
             var array = GetArrayModel(param);
             var controller = GetControllerModel(array);
 
@@ -87,6 +88,7 @@ namespace RstModels.Verifiers
                 }
             }
 
+            HasError = true;
             return false;
         }
 

@@ -69,6 +69,7 @@ namespace RstModels.Verifiers
         public bool Validate(IDiskModel disk, out IEnumerable<ErrorCode> errors)
         {
             errors = Enumerable.Empty<ErrorCode>();
+            _hasError = false;
             if (_featuresVerifier.Validate((ControllerFeaturesEnum.OemIatVmdDdfClear, disk.ControllerId)))
             {
                 bool isValid = disk.State == DiskStateEnum.Ghost || IsNotLocked(disk) || IsArrayMissing(disk);
@@ -76,18 +77,20 @@ namespace RstModels.Verifiers
                 if (!isValid)
                 {
                     errors = ErrorCode.InvalidOperation.ForSingle();
+                    _hasError = true;
                 }
 
                 return isValid;
             }
 
             errors = ErrorCode.InvalidOperation.ForSingle();
+            _hasError = true;
             return false;
         }
 
         private bool IsArrayMissing(IDiskModel disk)
         {
-            return disk.ArrayId == 0 && (disk.Usage == DiskUsageEnum.MissingRaid0Array || disk.Usage == DiskUsageEnum.MissingRaid1Array && !(disk.State == DiskStateEnum.Locked));
+            return disk.ArrayId == 0 && (disk.Usage == DiskUsageEnum.MissingRaid0Array || disk.Usage == DiskUsageEnum.MissingRaid1Array) && !(disk.State == DiskStateEnum.Locked);
         }
 
         private bool IsNotLocked(IDiskModel disk)

@@ -23,8 +23,12 @@ namespace RstModels.ActivityManagement.Actions
         {
             if (args.cacheDisk.IsNotNull() && args.volumeDisk.IsNotNull())
             {
-                _eventAwaiter.WaitOnEvent(RstEvents.RstCacheNotification, false, 5u);
+                var eventWaitTask = _eventAwaiter.WaitOnEvent(RstEvents.RstCacheNotification, false, 5u);
                 var result = await _invoker.TryInvokeAction(() => _action(args.cacheDisk.Id, args.volumeDisk.Id));
+                if (result)
+                {
+                    await eventWaitTask;
+                }
                 return result;
             }
             return false;

@@ -34,7 +34,7 @@ namespace RstModels.ActivityManagement.Actions
                 if (result)
                 {
                     await eventTask;
-                    return _volumeModelsFunc().TrySingleOrDefault(x => x.Name == args.label).Success;
+                    return _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.volume.Id && x.Name == args.label).Success;
                 }
             }
             return false;
