@@ -1,8 +1,10 @@
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using RstInterfaces.ActivityManagement;
 using RstInterfaces.Components;
+using RstInterfaces.Exceptions;
 using RstInterfaces.Optane.Models;
 using Xunit;
 
@@ -23,7 +25,7 @@ namespace RstModels.Tests
             Assert.True(optane.IsHybrid);
             Assert.True(optane.AreBothHybridPartsInRaid);
             Assert.True(optane.CanTurnSafeDeviceRemovalOn);
-            optane.EnableOptane();
+            await optane.EnableOptane();
             Assert.True(await TestStorage.Eventually(() => optane.IsOptaneEnabled && optane.Status == OptaneStatusEnum.Enabled));
             Assert.True(optane.OptaneStatus.IsRestartRequired);
 
@@ -73,9 +75,31 @@ namespace RstModels.Tests
             var optane = storage.Resolve<IOptaneModel>();
             optane.Status = OptaneStatusEnum.ReadyForEnabled;
             optane.PrepareEnabling(13, 14);
-            optane.EnableOptane();
+            await optane.EnableOptane();
             Assert.True(await TestStorage.Eventually(() => optane.IsOptaneEnabled));
             return optane;
+        }
+
+        [Fact]
+        public async Task EnablingWithoutPreparedDisksFailsToItsCaller()
+        {
+            using var storage = new TestStorage();
+            var optane = storage.Resolve<IOptaneModel>();
+
+            var error = await Assert.ThrowsAnyAsync<HsaExceptionBase>(() => optane.EnableOptane());
+
+            Assert.Equal(ErrorCode.OptanePreparationFailedCode, error.ErrorCode);
+        }
+
+        [Fact]
+        public void SafeDeviceRemovalStateIsReadWhenTheCacheDiskIsNotListed()
+        {
+            var layout = TestStorage.LayoutWith(text => new Regex("\"fastDiskHandle\": 13").Replace(text, "\"fastDiskHandle\": 99", 1));
+            using var storage = new TestStorage(layout);
+            var controller = storage.Resolve<IOptaneModel>().OptaneControllerModel;
+
+            Assert.True(controller.IsSafeDeviceRemovalSupported);
+            Assert.False(controller.IsSafeDeviceRemovalOff);
         }
     }
 }

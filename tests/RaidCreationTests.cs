@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using RST.Types;
@@ -61,6 +62,35 @@ namespace RstModels.Tests
             Assert.False(configuration.CanGetConfig());
             Assert.False(storage.Resolve<IVerifier<IRAIDDataModel>>().Validate(data));
             Assert.False(storage.Resolve<Func<IRAIDDataModel, IRAIDConfirmationModel>>()(data).CanCreateVolume());
+        }
+
+        [Fact]
+        public async Task NoRaidLevelIsSelectedWhenNoDiskIsEligible()
+        {
+            using var storage = new TestStorage();
+            storage.Service.VolumeCreateFromDisks("Taken", 0, new List<uint> { 7, 8, 9 }, 0, RaidLevelEnum.RAIDLEVEL0, StripSizeEnum.STRIPSIZE_64KB);
+            Assert.True(await TestStorage.Eventually(() => storage.Cache.VolumeModels.Any(x => x.Name == "Taken")));
+
+            var selection = storage.Resolve<Func<IRAIDDataModel, IRAIDSelectionModel>>()(storage.Resolve<IRAIDModel>().GetRAIDDataModel());
+
+            Assert.Null(selection.SelectedRaidLevel);
+            Assert.Throws<InvalidOperationException>(() => selection.UpdateConfig());
+        }
+
+        [Fact]
+        public void ARaidLevelWithoutStripSizesIsConfiguredWhenTheControllerGivesNoDefault()
+        {
+            var layout = TestStorage.LayoutWith(text => text.Replace("[\"None\", \"None\", \"STRIPSIZE_64KB\", \"None\"", "[\"None\", \"None\", \"None\", \"None\""));
+            using var storage = new TestStorage(layout);
+            var selection = storage.Resolve<Func<IRAIDDataModel, IRAIDSelectionModel>>()(storage.Resolve<IRAIDModel>().GetRAIDDataModel());
+            selection.SelectedRaidLevel = RaidLevelEnum.RAIDLEVEL1;
+            var configuration = storage.Resolve<Func<IRAIDDataModel, IRAIDConfigurationModel>>()(selection.UpdateConfig());
+
+            configuration.SelectDisk(storage.Disk(7));
+            configuration.SelectDisk(storage.Disk(8));
+
+            Assert.True(configuration.CanGetConfig());
+            Assert.Equal(StripSizeEnum.None, configuration.SelectedStripSize);
         }
     }
 }

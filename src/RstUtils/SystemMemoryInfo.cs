@@ -5,7 +5,8 @@ namespace RstUtils
     public static class SystemMemoryInfo
     {
         /// <summary>
-        /// The total physical memory, whether it could be read, and the error code when not.
+        /// The total physical memory that this process can see (a container's memory limit, where one is set),
+        /// whether it could be read, and the error code when not.
         /// </summary>
         public static (ulong totalMemorySize, bool isSizeValid, int errCode) GetTotalSize()
         {

@@ -12,7 +12,7 @@ namespace RstInterfaces.RAID
         IEnumerable<RaidLevelEnum> SupportedRaidLevels { get; }
         string VolumeName { get; set; }
         RaidLevelEnum? SelectedRaidLevel { get; set; }
-        DiskTypeEnum BusType { get; set; }
+        DiskTypeEnum? BusType { get; set; }
 
         bool IsBusSupported(DiskTypeEnum busType);
         bool IsRaidEnable(RaidLevelEnum raidLevel);

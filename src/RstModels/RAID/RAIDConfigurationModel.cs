@@ -32,7 +32,7 @@ namespace RstModels.RAID
 
         private IEnumerable<IDiskModel> _preservableDisks;
 
-        private IEnumerable<StripSizeEnum> _availableStripSizes;
+        private IEnumerable<StripSizeEnum> _availableStripSizes = Enumerable.Empty<StripSizeEnum>();
 
         private IEnumerable<IDiskModel> _availableDisks;
 
@@ -58,6 +58,7 @@ namespace RstModels.RAID
             this._selectedDisks = new List<IDiskModel>();
 
             this.InitRaidLevel();
+            this.CheckStripSizeSupport();
             this.InitDisks();
             this.InitStripSize();
             this.CountDisks();
@@ -546,7 +547,7 @@ namespace RstModels.RAID
                 {
                     this.SelectedStripSize = this._config.StripSize.Value;
                 }
-                else
+                else if (!this.AvailableStripSizes.Contains(this.SelectedStripSize))
                 {
                     this.SelectedStripSize = StripSizeEnum.None;
                 }

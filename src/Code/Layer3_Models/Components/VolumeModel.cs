@@ -197,7 +197,7 @@ namespace RstModels.Components
         public async Task<bool> Delete()
         {
             _isDeleteInProgress = true;
-            return await _volumeActions.DeleteVolumeAction.InvokeAsyc(this);
+            return _isDeleteInProgress = await _volumeActions.DeleteVolumeAction.InvokeAsyc(this);
         }
 
         /// <inheritdoc/>

@@ -46,7 +46,7 @@ namespace RstModels.RAID
         public IEnumerable<RaidLevelEnum> SupportedRaidLevels { get; }
         public string VolumeName { get; set; }
         public RaidLevelEnum? SelectedRaidLevel { get; set; }
-        public DiskTypeEnum BusType { get; set; }
+        public DiskTypeEnum? BusType { get; set; }
         
         private bool IsRaidCapacityExceeded => _raidCapacityVerifier.Validate(_controllerModel);
 
@@ -107,12 +107,12 @@ namespace RstModels.RAID
         {
             if (_config.BusType != null)
             {
-                BusType = AvailableBuses
-                        .FirstOrDefault(x => (x == _config.BusType) && IsBusSupported(x));
+                BusType = AvailableBuses.Cast<DiskTypeEnum?>()
+                        .FirstOrDefault(x => (x == _config.BusType) && IsBusSupported(x.Value));
             }
             else
             {
-                BusType = AvailableBuses.FirstOrDefault(x => IsBusSupported(x));
+                BusType = AvailableBuses.Cast<DiskTypeEnum?>().FirstOrDefault(x => IsBusSupported(x.Value));
             }
         }
 
@@ -120,12 +120,12 @@ namespace RstModels.RAID
         {
             if (_config.RaidLevel != null)
             {
-                SelectedRaidLevel = SupportedRaidLevels.FirstOrDefault(x => x == _config.RaidLevel &&
-                                                                  IsRaidEnable(x));
+                SelectedRaidLevel = SupportedRaidLevels.Cast<RaidLevelEnum?>().FirstOrDefault(x => x == _config.RaidLevel &&
+                                                                  IsRaidEnable(x.Value));
             }
             else
             {
-                SelectedRaidLevel = SupportedRaidLevels.FirstOrDefault(x => IsRaidEnable(x));
+                SelectedRaidLevel = SupportedRaidLevels.Cast<RaidLevelEnum?>().FirstOrDefault(x => IsRaidEnable(x.Value));
             }
         }
     }

@@ -90,7 +90,7 @@ namespace RstModels.Components
 
             pcieSpeedMb *= this.GetPCIeWidth(pcieWidth);
 
-            return pcieSpeedMb;
+            return pcieSpeedMb < 0 ? UnknownPcieParameter : pcieSpeedMb;
         }
 
         /// <summary>

@@ -61,8 +61,8 @@ namespace RstModels.Components
             {
                 if (IsSafeDeviceRemovalSupported)
                 {
-                    return FastDisk.HDRaidSubClassCodeInRaid == false //if raid is off
-                           || SlowDisk.HDRaidSubClassCodeInRaid == false;
+                    return FastDisk?.HDRaidSubClassCodeInRaid == false //if raid is off
+                           || SlowDisk?.HDRaidSubClassCodeInRaid == false;
                 }
 
                 return false;

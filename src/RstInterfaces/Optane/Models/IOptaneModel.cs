@@ -28,7 +28,7 @@ namespace RstInterfaces.Optane.Models
         bool CanTurnSafeDeviceRemovalOn { get; }
 
         void PrepareEnabling(uint fastDiskId, uint dataDriveId);
-        void EnableOptane();
+        Task EnableOptane();
         void DisableOptane(bool switchToNvme = false);
         Task<IList<(IDiskModel, bool?)>> SwitchToNvme();
         void Reboot();

@@ -82,8 +82,8 @@ namespace RstModels.Optane
         public event EventHandler DisksChanged;
         public IOptaneControllerModel OptaneControllerModel { get; private set; }
         public IOptaneStatus OptaneStatus => OptaneControllerModel?.OptaneStatus;
-        public IDiskModel FastDisk => OptaneControllerModel.FastDisk;
-        public IDiskModel SlowDisk => OptaneControllerModel.SlowDisk;
+        public IDiskModel FastDisk => OptaneControllerModel?.FastDisk;
+        public IDiskModel SlowDisk => OptaneControllerModel?.SlowDisk;
 
         public OptaneStatusEnum Status
         {
@@ -116,8 +116,8 @@ namespace RstModels.Optane
             { 
                 if (OptaneControllerModel.IsSafeDeviceRemovalSupported &&
                     OptaneStatus.IsOptaneEnabled &&
-                    FastDisk.HybridNvmeDiskType == HybridNvmeDiskType.NvmePart2 &&
-                    SlowDisk.HybridNvmeDiskType == HybridNvmeDiskType.NvmePart3)
+                    FastDisk?.HybridNvmeDiskType == HybridNvmeDiskType.NvmePart2 &&
+                    SlowDisk?.HybridNvmeDiskType == HybridNvmeDiskType.NvmePart3)
                 {
                     if (FastDisk.HDRaidSubClassCodeInRaid == false || SlowDisk.HDRaidSubClassCodeInRaid == false)
                     {
@@ -213,7 +213,7 @@ namespace RstModels.Optane
             _logger.Info("Enabling prepared");
         }
 
-        public async void EnableOptane()
+        public async Task EnableOptane()
         {
             _logger.Info("Enabling started");
             try
@@ -254,6 +254,7 @@ namespace RstModels.Optane
         public void DisableOptane(bool switchToNvme = false)
         {
             _switchToNvmeBeforeRestart = switchToNvme;
+            _disksToSwitchToNvme.Clear();
             _disksToSwitchToNvme.Add(SlowDisk);
             _disksToSwitchToNvme.Add(FastDisk);
             _logger.Info("Disabling started");
@@ -412,6 +413,7 @@ namespace RstModels.Optane
         {
             _optanePolling.ProgressEvent -= ProgressEventHandler;
             _refreshAction.DataRefreshed -= GetData;
+            _rstAnyEventProvider.RstAnyEvent -= RstAnyEventHandler;
         }
     }
 }
