@@ -6,7 +6,7 @@ namespace RstInterfaces.ActivityManagement
     {
         IAction DisableOptaneAction { get; }
 
-        IAction<(IDiskModel ssd, IDiskModel hdd)> EnableOptaneAction { get; }
+        IAction<(IDiskModel dataDisk, IDiskModel fastDisk)> EnableOptaneAction { get; }
 
         IAction RebootAction { get; }
     }

@@ -22,7 +22,7 @@ namespace RstModels.ActivityManagement
         private List<IOptaneControllerModel> _optaneControllerModels;
         private List<IPortModel> _portModels;
         private List<ISystemInfoModel> _systemInfoModels;
-        private List<IATAPIDeviceModel> _aTAPIDeviceModels;
+        private List<IATAPIDeviceModel> _atapiDeviceModels;
 
         public ModelsSet(IRstData data, ILifetimeScope scope)
         {
@@ -46,7 +46,7 @@ namespace RstModels.ActivityManagement
         public IEnumerable<IVolumeModel> VolumeModels => _volumeModels;
         public IEnumerable<IPortModel> PortModels => _portModels;
         public IEnumerable<ISystemInfoModel> SystemInfoModels => _systemInfoModels;
-        public IEnumerable<IATAPIDeviceModel> ATAPIDeviceModels => _aTAPIDeviceModels;
+        public IEnumerable<IATAPIDeviceModel> ATAPIDeviceModels => _atapiDeviceModels;
 
         public void Dispose()
         {
@@ -62,7 +62,7 @@ namespace RstModels.ActivityManagement
         private void ResolveDiskModels(IRstData data)
         {
             _diskModels = new List<IDiskModel>();
-            _aTAPIDeviceModels = new List<IATAPIDeviceModel>();
+            _atapiDeviceModels = new List<IATAPIDeviceModel>();
 
             foreach (IDisk disk in data.DiskList)
             {
@@ -77,10 +77,10 @@ namespace RstModels.ActivityManagement
                         _diskModels.Add(diskModel);
                         break;
                     case DeviceTypeEnum.DT_CD_ROM:
-                        IATAPIDeviceModel aTAPIDeviceModel = _scope.Resolve<IATAPIDeviceModel>(
+                        IATAPIDeviceModel atapiDeviceModel = _scope.Resolve<IATAPIDeviceModel>(
                             new TypedParameter(typeof(IDisk), disk),
                             new TypedParameter(typeof(IPortModel), portModel));
-                        _aTAPIDeviceModels.Add(aTAPIDeviceModel);
+                        _atapiDeviceModels.Add(atapiDeviceModel);
                         break;
                     default:
                         break;
@@ -173,13 +173,13 @@ namespace RstModels.ActivityManagement
             _optaneStatusModels = new List<IOptaneStatus>();
             foreach (IOptaneInfo optaneInfo in data.OptaneInfoList)
             {
-                bool isEnableStatus = _optaneDiskPairModels.Any
+                bool hasSupportedDiskPairs = _optaneDiskPairModels.Any
                     (dp => dp.IsValid && dp.FastDisk.ControllerId == optaneInfo.ControllerID
                                     && dp.SlowDisk.ControllerId == optaneInfo.ControllerID);
 
                 IControllerModel controller = _controllerModels.FirstOrDefault(c => c.Id == optaneInfo.ControllerID);
-                bool volumeSlots = controller.OptaneNeededVolumeSlots <= controller.RemainingVolumeSlots;
-                var optaneStatusResult = Tuple.Create(isEnableStatus, volumeSlots);
+                bool hasEnoughVolumeSlots = controller.OptaneNeededVolumeSlots <= controller.RemainingVolumeSlots;
+                var optaneStatusResult = Tuple.Create(hasSupportedDiskPairs, hasEnoughVolumeSlots);
 
                 IOptaneStatus optaneStatusModel =
                     _scope.Resolve<IOptaneStatus>(
@@ -194,12 +194,12 @@ namespace RstModels.ActivityManagement
             _optaneControllerModels = new List<IOptaneControllerModel>();
             var ahciControllers = _controllerModels.Where(c => c.ControllerType == ControllerTypeEnum.ATAPI_AHCI);
 
-            var temp = data.OptaneInfoList.Join(ahciControllers,
+            var ahciOptaneInfos = data.OptaneInfoList.Join(ahciControllers,
                 optaneInfo => optaneInfo.ControllerID,
                 ahciController => ahciController.Id,
                 (info, ahciController) => info);
 
-            foreach (IOptaneInfo optaneInfo in temp)
+            foreach (IOptaneInfo optaneInfo in ahciOptaneInfos)
             {
                 var disks = _diskModels.Where(d => d.ControllerId == optaneInfo.ControllerID
                                                && (d.Id == optaneInfo.AcceleratedDiskHandle || d.Id == optaneInfo.FastDiskHandle));

@@ -140,7 +140,7 @@ namespace RstModels.Autofac
             builder.RegisterType<PinningManager>()
                 .AsImplementedInterfaces()
                 .SingleInstance();
-            builder.Register<IExceptionRaiser<HsaExceptionBase>>(args => new ExceptionRaiser((ex, message, innerEx, isCritical) => new HsaException(ex, message, innerEx, isCritical),
+            builder.Register<IExceptionRaiser<HsaExceptionBase>>(args => new ExceptionRaiser((errorCode, message, innerEx, isCritical) => new HsaException(errorCode, message, innerEx, isCritical),
                 comEx => new HsaException(comEx), rstDataEx => new HsaException(rstDataEx)));
         }
     }

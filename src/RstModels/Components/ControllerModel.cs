@@ -162,14 +162,14 @@ namespace RstModels.Components
 
             foreach (var raidLevel in supportedRaidLevels)
             {
-                var raidTypeModel = raidTypes.FirstOrDefault(x => x.RaidLevel == raidLevel);
-                if (raidTypeModel is null)
+                var raidType = raidTypes.FirstOrDefault(x => x.RaidLevel == raidLevel);
+                if (raidType is null)
                 {
                     continue;
                 }
 
-                var modelToAdd = new RaidTypeModel(raidTypeModel, supportedStripSizes);
-                this._supportedRaids.Add(raidTypeModel.RaidLevel, modelToAdd);
+                var modelToAdd = new RaidTypeModel(raidType, supportedStripSizes);
+                this._supportedRaids.Add(raidType.RaidLevel, modelToAdd);
             }
         }
 

@@ -48,11 +48,11 @@ namespace RstModels.RAID
         public RaidLevelEnum? SelectedRaidLevel { get; set; }
         public DiskTypeEnum? BusType { get; set; }
         
-        private bool IsRaidCapacityExceeded => _raidCapacityVerifier.Validate(_controllerModel);
+        private bool HasRaidCapacity => _raidCapacityVerifier.Validate(_controllerModel);
 
         public bool IsBusSupported(DiskTypeEnum busType) => _controllerModel.DiskList
                                                             .Any(x => x.Type == busType && x.ArrayId == 0) &&
-                                                          IsRaidCapacityExceeded;
+                                                          HasRaidCapacity;
 
         public bool IsRaidEnable(RaidLevelEnum raidLevel)
         {
@@ -62,7 +62,7 @@ namespace RstModels.RAID
 
             var minDisks = _controllerModel.GetMinimumDiskAmount(raidLevel);
 
-            return diskAmount >= minDisks && IsRaidCapacityExceeded;
+            return diskAmount >= minDisks && HasRaidCapacity;
         }
 
         public IRAIDDataModel UpdateConfig()

@@ -29,7 +29,7 @@ namespace RstModels.Settings
 
         public bool? IsNotificationStatusEnabled { get; private set; }
 
-        public bool? IsAutomaticRebuildOnHotPlugEnabled => UpdateControllersWithRohiSupport().FirstOrDefault()?.ROHIEnabled;
+        public bool? IsAutomaticRebuildOnHotPlugEnabled => GetControllersWithRohiSupport().FirstOrDefault()?.ROHIEnabled;
         public event EventHandler SettingsStatusUpdated;
 
         public SettingsModel(IRefreshAction refreshAction,
@@ -62,7 +62,7 @@ namespace RstModels.Settings
         public async Task<bool> SetAutomaticRebuildOnHotPlugStatus(bool enable)
         {
             bool resultOfRohiSetState = true;
-            var controllersWithRohiSupport = UpdateControllersWithRohiSupport();
+            var controllersWithRohiSupport = GetControllersWithRohiSupport();
 
             foreach (var controller in controllersWithRohiSupport)
             {
@@ -102,7 +102,7 @@ namespace RstModels.Settings
             }
         }
 
-        private IEnumerable<IControllerModel> UpdateControllersWithRohiSupport()
+        private IEnumerable<IControllerModel> GetControllersWithRohiSupport()
         {
             return _controllerModelsFunc().Where(x => x.ControllerType == ControllerTypeEnum.RaidControllerPciEmbedded &&
                     _featuresVerifier.Validate((ControllerFeaturesEnum.RebuildOnHotInsert, x.Id)) &&

@@ -69,8 +69,8 @@ namespace RstModels.Verifiers
 
             foreach(var d in parentArray.Disks)
             {
-                var diskUsage = d.IsSystemDisk || d.Usage == Data;
-                if (diskUsage)
+                var isDataDisk = d.IsSystemDisk || d.Usage == Data;
+                if (isDataDisk)
                 {
                     if (disk.TotalSize < d.TotalSize)
                     {

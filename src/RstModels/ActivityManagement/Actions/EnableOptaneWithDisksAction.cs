@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace RstModels.ActivityManagement.Actions
 {
-    public class EnableOptaneWithDisksAction : BaseAction<(IDiskModel cacheDisk, IDiskModel volumeDisk)>
+    public class EnableOptaneWithDisksAction : BaseAction<(IDiskModel dataDisk, IDiskModel fastDisk)>
     {
         private Func<uint, uint, uint> _action;
         private IEventAsyncAwaiter _eventAwaiter;
@@ -19,12 +19,12 @@ namespace RstModels.ActivityManagement.Actions
             _eventAwaiter = eventAwaiter;
         }
 
-        protected override async Task<bool> InvokeAsyncCore((IDiskModel cacheDisk, IDiskModel volumeDisk) args)
+        protected override async Task<bool> InvokeAsyncCore((IDiskModel dataDisk, IDiskModel fastDisk) args)
         {
-            if (args.cacheDisk.IsNotNull() && args.volumeDisk.IsNotNull())
+            if (args.dataDisk.IsNotNull() && args.fastDisk.IsNotNull())
             {
                 var eventWaitTask = _eventAwaiter.WaitOnEvent(RstEvents.RstCacheNotification, false, 5u);
-                var result = await _invoker.TryInvokeAction(() => _action(args.cacheDisk.Id, args.volumeDisk.Id));
+                var result = await _invoker.TryInvokeAction(() => _action(args.dataDisk.Id, args.fastDisk.Id));
                 if (result)
                 {
                     await eventWaitTask;

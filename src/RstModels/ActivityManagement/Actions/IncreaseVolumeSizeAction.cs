@@ -34,9 +34,9 @@ namespace RstModels.ActivityManagement.Actions
                 if (result)
                 {
                     await eventAwaitTask;
-                    var (volume, Success) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
+                    var (volume, volumeFound) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
 
-                    return Success && volume.TotalSize > args.TotalSize;
+                    return volumeFound && volume.TotalSize > args.TotalSize;
                 }
             }
             return false;

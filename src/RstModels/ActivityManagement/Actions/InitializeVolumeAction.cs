@@ -35,8 +35,8 @@ namespace RstModels.ActivityManagement.Actions
                 if (result)
                 {
                     await eventTask;
-                    var (volume, Success) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
-                    return Success && volume.State == VolumeStateEnum.ArrayUninitialized;
+                    var (volume, volumeFound) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
+                    return volumeFound && volume.State == VolumeStateEnum.ArrayUninitialized;
                 }
             }
             return false;

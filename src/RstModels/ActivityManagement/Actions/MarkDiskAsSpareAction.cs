@@ -37,8 +37,8 @@ namespace RstModels.ActivityManagement.Actions
                 if (result)
                 {
                     await eventWaitTask;
-                    var (disk, Success) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
-                    return Success && disk.Usage == DiskUsageEnum.Spare;
+                    var (disk, diskFound) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
+                    return diskFound && disk.Usage == DiskUsageEnum.Spare;
                 }
             }
             return false;

@@ -17,7 +17,7 @@ namespace RstModels.ActivityManagement.Actions
         /// <param name="actionInvoker">The action invoker.</param>
         public OptaneActions(
             IAction disableOptaneAction,
-            IAction<(IDiskModel ssd, IDiskModel hdd)> enableOptaneAction,
+            IAction<(IDiskModel dataDisk, IDiskModel fastDisk)> enableOptaneAction,
             IAction rebootAction,
             IActionInvoker actionInvoker) : base(actionInvoker)
         {
@@ -30,7 +30,7 @@ namespace RstModels.ActivityManagement.Actions
         public IAction DisableOptaneAction { get; }
 
         /// <inheritdoc/>
-        public IAction<(IDiskModel ssd, IDiskModel hdd)> EnableOptaneAction { get; }
+        public IAction<(IDiskModel dataDisk, IDiskModel fastDisk)> EnableOptaneAction { get; }
 
         /// <inheritdoc/>
         public IAction RebootAction { get; }

@@ -44,8 +44,8 @@ namespace RstModels.ActivityManagement.Actions
                 {
                     await refreshAction.TryRefreshData();
                 }
-                var (disk, Success) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
-                return Success && disk.State != DiskStateEnum.SmartPredFail;
+                var (disk, diskFound) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
+                return diskFound && disk.State != DiskStateEnum.SmartPredFail;
             }
             return false;
         }

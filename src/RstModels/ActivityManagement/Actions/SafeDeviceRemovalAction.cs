@@ -37,9 +37,9 @@ namespace RstModels.ActivityManagement.Actions
                 if (result)
                 {
                     await refreshAction.TryRefreshData();
-                    var (disk, Success) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
+                    var (disk, diskFound) = _diskModelsFunc().TrySingleOrDefault(x => x.Id == args.Id);
 
-                    return Success && disk.HDRaidSubClassCodeInRaid == false;
+                    return diskFound && disk.HDRaidSubClassCodeInRaid == false;
                 }
             }
             return false;

@@ -35,8 +35,8 @@ namespace RstModels.ActivityManagement.Actions
                 if (await _invoker.TryInvokeAction(() => _action(args.volume.Id, args.policy)))
                 {
                     await refreshAction.TryRefreshData();
-                    var (volume, Success) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.volume.Id);
-                    return Success && volume.CachePolicy == args.policy;
+                    var (volume, volumeFound) = _volumeModelsFunc().TrySingleOrDefault(x => x.Id == args.volume.Id);
+                    return volumeFound && volume.CachePolicy == args.policy;
                 }
             }
             return false;
