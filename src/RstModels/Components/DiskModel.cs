@@ -85,7 +85,7 @@ namespace RstModels.Components
                     break;
 
                 default:
-                    return (int)UnknownPcieParameter;
+                    return UnknownPcieParameter;
             }
 
             pcieSpeedMb *= this.GetPCIeWidth(pcieWidth);

@@ -31,9 +31,7 @@ namespace RstModels.RAID
                 .First(x => x.ControllerType == ControllerTypeEnum.VSTOR &&
                 _controllerFeatureVerifier.Validate((ControllerFeaturesEnum.RaidManagement, x.Id)));
 
-            var dataModel = _raidDMCreationFunc.Invoke(controller);
-
-            return dataModel;
+            return _raidDMCreationFunc.Invoke(controller);
         }
 
         public bool IsRAIDSupported()

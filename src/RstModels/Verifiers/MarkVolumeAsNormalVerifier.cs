@@ -64,7 +64,7 @@ namespace RstModels.Verifiers
                 .Invoke()
                 .TrySingleOrDefault((x) => x.Id == volume.ArrayId);
 
-            if (trySingleResult.Item2)
+            if (trySingleResult.Success)
             {
                 return trySingleResult.Item1;
             }

@@ -172,9 +172,7 @@ namespace RstModels.ActivityManagement.Actions
         {
             try
             {
-                var castedResult = (ErrorCode)Enum.ToObject(typeof(ErrorCode), result);
-
-                return castedResult;
+                return (ErrorCode)Enum.ToObject(typeof(ErrorCode), result);
             }
             catch
             {

@@ -19,8 +19,7 @@ namespace RstModels.ActivityManagement.Actions
 
         protected override async Task<bool> InvokeAsyncCore(bool args)
         {
-            var enable = args;
-            return _action.IsNotNull() && await _invoker.TryInvokeAction(() => _action(enable));
+            return _action.IsNotNull() && await _invoker.TryInvokeAction(() => _action(args));
         }
     }
 }

@@ -58,7 +58,6 @@ namespace RstModels.ActivityManagement.Actions
                     if (arrayFound)
                     {
                         var (volume, volumeFound) = array.Volumes.TrySingleOrDefault(x => x.Id == args.volume.Id);
-                        bool operationResult = volumeFound;
                         var arrayDisks = array.Disks?.Select(x => x.Id);
                         if (arrayDisks.IsNotNull())
                         {
