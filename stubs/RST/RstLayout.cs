@@ -263,9 +263,8 @@ namespace RST.Service
             {
                 throw new FileNotFoundException("RST layout file not found", path);
             }
-            var layout = JsonSerializer.Deserialize<RstLayout>(File.ReadAllText(path), _options)
+            return JsonSerializer.Deserialize<RstLayout>(File.ReadAllText(path), _options)
                 ?? throw new InvalidDataException($"{path}: empty layout");
-            return layout;
         }
     }
 }

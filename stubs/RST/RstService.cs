@@ -708,7 +708,7 @@ namespace RST.Service
             {
                 return RstErrors.InvalidName;
             }
-            return 0;
+            return RstErrors.Success;
         }
 
         /// <summary>Finds distinct free disks on one controller (the given one unless 0).</summary>
@@ -727,7 +727,7 @@ namespace RST.Service
                 disks.Add(disk);
             }
             controllerId = controllerId != 0 ? controllerId : disks.FirstOrDefault()?.ControllerId ?? 0;
-            return disks.All(d => d.ControllerId == controllerId) ? 0 : RstErrors.InvalidRequest;
+            return disks.All(d => d.ControllerId == controllerId) ? RstErrors.Success : RstErrors.InvalidRequest;
         }
 
         private static void JoinArray(IEnumerable<RstDisk> disks, RstArray array)

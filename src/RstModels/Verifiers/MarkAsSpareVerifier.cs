@@ -51,7 +51,7 @@ namespace RstModels.Verifiers
         {
             errors = ErrorCode.VolumeOperationFailed.ForSingle();
             _hasError = true;
-            if (param.TotalSize > (2L << 40) && !_featuresVerifier.Validate((Raid, param.ControllerId)))
+            if (param.TotalSize > RstModelsConstants.TwoTiB && !_featuresVerifier.Validate((Raid, param.ControllerId)))
             {
                 return false;
             }
