@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RstModels.Tests
 {
-    public class ArrayJobsTests
+    public class ArrayTests
     {
         [Fact]
         public async Task DisksAreAddedToTheSpanArray()

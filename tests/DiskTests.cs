@@ -12,7 +12,7 @@ using Xunit;
 
 namespace RstModels.Tests
 {
-    public class DiskJobsTests
+    public class DiskTests
     {
         [Theory]
         [InlineData("FifteenCharName", "")]

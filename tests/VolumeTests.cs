@@ -17,7 +17,7 @@ using Xunit;
 
 namespace RstModels.Tests
 {
-    public class VolumeJobsTests
+    public class VolumeTests
     {
         [Fact]
         public async Task RenameShowsTheNewName()
